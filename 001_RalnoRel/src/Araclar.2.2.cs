@@ -226,31 +226,10 @@ namespace RalnoRel
                 Ozellik(("idler", Idler()), ("malzeme", T("string", "Malzeme adı")), ("renk", Renk()),
                     ("seffaflik", T("number", "Şeffaflık 0-100"))), new[] { "malzeme" }, b =>
                 {
+                    // Malzeme_Ata paints the faces of host elements and otherwise sets material
+                    // parameters, on the instance or else on its type.
                     var elemanlar = b.Elemanlar("idler");
-                    return b.Islem("Malzeme ata", () =>
-                    {
-                        var m = MalzemeBulVeyaOlustur(b, b.Metin("malzeme"), new List<object>());
-                        int atanan = 0;
-                        foreach (var el in elemanlar)
-                        {
-                            // This test is true only when the element's exact runtime type is Wall
-                            // or a base of Wall. Floors, roofs and ceilings are caught by the
-                            // other tests.
-                            if (el.GetType().IsAssignableFrom(typeof(Wall)) || el is Floor || el is RoofBase || el is Ceiling)
-                            {
-                                var p = el.get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM) ?? el.get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM);
-                                if (p != null && !p.IsReadOnly) { p.Set(m.Id); atanan++; continue; }
-                            }
-                            // Elements whose host material could not be written also fall through
-                            // to here, and are tried through the general material parameter.
-                            var mp = el.get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM) ?? el.get_Parameter(BuiltInParameter.ALL_MODEL_MATERIAL);
-                            // örneğe yazılamıyorsa tipe bak (tüm tipi değiştirir)
-                            if ((mp == null || mp.IsReadOnly) && b.Doc.GetElement(el.GetTypeId()) is ElementType et)
-                                mp = et.get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM) ?? et.get_Parameter(BuiltInParameter.ALL_MODEL_MATERIAL);
-                            if (mp != null && !mp.IsReadOnly) { mp.Set(m.Id); atanan++; }
-                        }
-                        return new JNesne { ["malzeme"] = m.Name, ["atanan"] = atanan };
-                    });
+                    return b.Islem("Malzeme ata", () => Malzeme_Ata(b, elemanlar));
                 });
 
             Kaydet("gorunumde_duzenle", "Görünüşte gizle / renklendir",

@@ -292,7 +292,7 @@ public static partial class Araclar
                     // or an exception already in flight.
                     try { Directory.Delete(dizin, true); } catch { /* geçici dosya silinemese de tamam */ }
                 }
-            }, salt: true);
+            }, saltOkunur: true);
 
         Kaydet("pafta_olustur", "Pafta oluştur",
             "Yeni pafta (sheet) oluşturur ve verilen görünüşleri yan yana yerleştirir.",
@@ -307,60 +307,12 @@ public static partial class Araclar
             b =>
             {
                 var doc = b.Doc;
-                var gorunusler = b.Liste("gorunusler").Select(o => GorunusBul(b, null))
+                var gorunusler = b.Liste("gorunusler").Select(o => GorunusCoz(b, o))
                                     .ToList();
 
-                var p = b.Islem("Pafta oluştur", () =>
-                {
-                    ViewSheet sheet;
-                    // A title block from `antet` is looked up only when a number or name is also
-                    // given; in every other case the sheet is created without one.
-                    if (b.Var("numara") || b.Var("ad"))
-                        sheet = ViewSheet.Create(doc,
-                            b.Var("antet") ? b.Tip("antet", TipTuru.Antet).Id : ElementId.InvalidElementId);
-                    else
-                        sheet = ViewSheet.Create(doc, ElementId.InvalidElementId);
-
-                    if (b.Var("numara")) sheet.SheetNumber = b.Metin("numara")!;
-                    if (b.Var("ad")) sheet.Name = b.Metin("ad")!;
-                    else if (!b.Var("numara")) sheet.Name = BenzersizPaftaAdi(doc, "Pafta");
-
-                    double? olcek = b.SayiN("olcek");
-                    var yerlestirilen = new List<object>();
-
-                    // Each view has its own try block, so one failure is recorded with its message
-                    // and the loop carries on with the remaining views.
-                    for (int i = 0; i < gorunusler.Count; i++)
-                    {
-                        View v = gorunusler[i];
-                        try
-                        {
-                            // When the API refuses to place a view on this sheet, the view is
-                            // reported as "yerleştirilemedi" and skipped without throwing.
-                            if (!Viewport.CanAddViewToSheet(doc, sheet.Id, v.Id))
-                            {
-                                yerlestirilen.Add(new JNesne { ["gorunus"] = v.Name, ["durum"] = "yerleştirilemedi" });
-                                continue;
-                            }
-                            var vp = Viewport.Create(doc, sheet.Id, v.Id,
-                                new XYZ(0.3 + i * 0.6, 0.4, 0));
-                            // The scale is set on the view itself after placement, so it also
-                            // changes that view wherever else it is shown.
-                            if (olcek is { } os && os >= 1) v.Scale = (int)os;
-                            yerlestirilen.Add(new JNesne { ["gorunus"] = v.Name, ["durum"] = "yerleştirildi" });
-                        }
-                        catch (Exception exc)
-                        {
-                            yerlestirilen.Add(new JNesne { ["gorunus"] = v.Name, ["hata"] = exc.Message });
-                        }
-                    }
-
-                    return new JNesne
-                    {
-                        ["id"] = Kimlik.Deger(sheet.Id), ["numara"] = sheet.SheetNumber,
-                        ["ad"] = sheet.Name, ["yerlestirilen"] = yerlestirilen
-                    };
-                });
+                // SayfaOlustur picks the title block (antet or the first loaded one), lays the
+                // views side by side inside it and places schedules as schedule instances.
+                var p = b.Islem("Pafta oluştur", () => SayfaOlustur(b, doc, gorunusler));
 
                 if (b.Mantik("aktif_yap", true))
                     b.UiDoc.RequestViewChange(doc.GetElement(Kimlik.Yap((long)p["id"])!) as View);

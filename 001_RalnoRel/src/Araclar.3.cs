@@ -239,33 +239,11 @@ public static partial class Araclar
                 // untouched, rather than writing 0 to it.
                 var ofset = b.SayiN("ofset") is {} d ? b.Ic(d) : (double?)null;
 
-                var roof = b.Islem("Çatı oluştur", () =>
-                {
-                    var catiTipi = tip ?? (RoofType)b.Doc.GetElement(b.Doc.GetDefaultElementTypeId(ElementTypeGroup.RoofType));
-                    // NewFootPrintRoof outputs eslesme, the model curves of the footprint. Their
-                    // iteration order supplies the edge index i that is compared with
-                    // egimli_kenarlar.
-                    var fp = b.Doc.Create.NewFootPrintRoof(dongu, seviye, catiTipi, out var eslesme);
-
-                    var i = 0;
-                    foreach (ModelCurve mc in eslesme)
-                    {
-                        // An edge slopes only when egim is positive and either no indices were
-                        // given or its index is listed. For example, egim 30 with [0,2] on a
-                        // rectangle makes edges 0 and 2 slope and leaves 1 and 3 flat, which gives
-                        // a gable roof.
-                        var egimli = egim > 0 && (kenarlar.Count == 0 || kenarlar.Contains(i));
-                        fp.set_DefinesSlope(mc, egimli);
-                        // The slope is stored as rise over run, so the angle in degrees is
-                        // converted to radians and then to its tangent: 30° gives about 0.577.
-                        if (egimli) fp.set_SlopeAngle(mc, Math.Tan(Baglam.Rad(egim)));
-                        i++;
-                    }
-                    // The offset is written to the roof's level-offset parameter inside the same
-                    // transaction, after the edges are set.
-                    if (ofset is not null) fp.get_Parameter(BuiltInParameter.ROOF_LEVEL_OFFSET_PARAM).Set(ofset.Value);
-                    return fp;
-                });
+                // The edges get their slopes in OlusturCati, which copies the loop into the CurveArray
+                // that NewFootPrintRoof takes; without a type the default roof type is used.
+                var roof = b.Islem("Çatı oluştur", () => OlusturCati(b, dongu, seviye,
+                    tip ?? (RoofType)b.Doc.GetElement(b.Doc.GetDefaultElementTypeId(ElementTypeGroup.RoofType)),
+                    egim, kenarlar, ofset));
                 return new JNesne
                 {
                     ["birim"] = b.Birim,
@@ -395,38 +373,10 @@ public static partial class Araclar
                 // placement unless a host is also given.
                 var bitis = b.NoktaN("bitis", seviye.Elevation);
 
+                // OlusturOgeleri places each point by the family's placement type (line-based, hosted,
+                // work plane or level based) and applies ofset and donus.
                 var idler = b.Islem("Aile yerleştir", () =>
-                {
-                    var tip = b.AileTipi(b.Metin("tip"), kat);
-                    var liste = new List<ElementId>();
-                    foreach (var konum in noktalar)
-                    {
-                        FamilyInstance ornek;
-                        // There are three placement modes. A line from each point to the shared
-                        // bitis is used when there is no host. A host takes priority over bitis.
-                        // Otherwise the instance is placed at a point on the level. With several
-                        // konumlar and one bitis, every line ends at the same point.
-                        if (bitis is not null && host is null)
-                            ornek = b.Doc.Create.NewFamilyInstance(Line.CreateBound(konum, bitis), tip,
-                                seviye, StructuralType.NonStructural);
-                        else if (host is not null)
-                            ornek = b.Doc.Create.NewFamilyInstance(konum, tip, host, seviye, StructuralType.NonStructural);
-                        else
-                            ornek = b.Doc.Create.NewFamilyInstance(konum, tip, seviye, StructuralType.NonStructural);
-
-                        // The elevation offset is written only for non-line placements, so
-                        // line-based instances ignore ofset.
-                        if (ofset is not null && bitis is null)
-                            ParametreYaz(ornek, BuiltInParameter.INSTANCE_ELEVATION_PARAM, ofset.Value);
-                        // Rotations below 1e-9 degrees are skipped. Otherwise each instance turns
-                        // about a vertical axis through its own insertion point.
-                        if (Math.Abs(donus) > 1e-9)
-                            ElementTransformUtils.RotateElement(b.Doc, ornek.Id,
-                                Line.CreateBound(konum, konum + XYZ.BasisZ), Baglam.Rad(donus));
-                        liste.Add(ornek.Id);
-                    }
-                    return liste;
-                });
+                    OlusturOgeleri(b, kat, noktalar, bitis, seviye, host, ofset, donus));
                 return new JNesne
                 {
                     ["birim"] = b.Birim,
@@ -822,4 +772,7 @@ public static partial class Araclar
                 return new JNesne { ["id"] = Kimlik.Deger(not_.Id), ["gorunus"] = gorunus.Name };
             });
     }
+
+    /// <summary>Noktayı eğriye izdüşürür (kapı/pencere konumu duvar ekseni üzerine gelir).</summary>
+    private static XYZ Projelendir(XYZ nokta, Curve egri) => egri.Project(nokta).XYZPoint;
 }

@@ -232,15 +232,15 @@ public static partial class Araclar
                         // The bounding box is requested without a view, so it is the model-space
                         // box. It is null for elements without geometry.
                         var bb = e.get_BoundingBox(null);
-                        if (bb != null) sonuc["sinir_kutusu"] = new JNesne { ["min"] = b.Noktalar(bb.Min), ["max"] = b.Noktalar(bb.Max) };
+                        if (bb != null) sonuc["sinir_kutusu"] = new JNesne { ["min"] = b.P(bb.Min), ["max"] = b.P(bb.Max) };
                         {
                             // The host's computed area or volume is tried first, and the room
                             // values are used as a fallback. Olcu accepts only double parameters
-                            // that have a value. The value is converted with b.SAlan or b.SHacim.
+                            // that have a value. The value is converted with b.AlanDis or b.HacimDis.
                             var a = Olcu(e, BuiltInParameter.HOST_AREA_COMPUTED) ?? Olcu(e, BuiltInParameter.ROOM_AREA);
-                            if (a != null) sonuc["alan"] = b.SAlan(a.Value);
+                            if (a != null) sonuc["alan"] = b.AlanDis(a.Value);
                             var h = Olcu(e, BuiltInParameter.HOST_VOLUME_COMPUTED) ?? Olcu(e, BuiltInParameter.ROOM_VOLUME);
-                            if (h != null) sonuc["hacim"] = b.SHacim(h.Value);
+                            if (h != null) sonuc["hacim"] = b.HacimDis(h.Value);
                         }
                         if (orn) sonuc["parametreler"] = Parametreler(doc, e);
                         if (tip && tipEleman != null) sonuc["tip_parametreleri"] = Parametreler(doc, tipEleman);

@@ -313,7 +313,7 @@ namespace RalnoRel
 
         static bool TipUyar(string? ara, ElementType t) => AdUyar(ara, Araclar.TipTamAd(t));
 
-        static object TipOzeti(Baglam b, ElementType t)
+        internal static object TipOzeti(Baglam b, ElementType t)
         {
             JNesne o = new JNesne { ["id"] = Kimlik.Deger(t.Id), ["tam_ad"] = Araclar.TipTamAd(t) };
 
@@ -347,7 +347,7 @@ namespace RalnoRel
             {
                 case "yok": return "hepsi";
                 case "tip": return Araclar.ElemanTipi(doc, e);
-                case "seviye": return Araclar.ElemanSeviyesi(doc, e) ?? "(seviyesiz)";
+                case "seviye": return Araclar.ElemanSeviyeAdi(doc, e) ?? "(seviyesiz)";
                 default:
                     Parameter? p = Araclar.ParametreBul(e, grupla, false);
                     return Araclar.ParametreDegeri(doc, p) ?? "(boş)";
@@ -357,7 +357,7 @@ namespace RalnoRel
         static bool SeviyesiEsit(Document doc, Element e, string? sev)
         {
             // Two null levels compare equal, so a null level selects elements that have no level.
-            return Araclar.ElemanSeviyesi(doc, e) == sev;
+            return Araclar.ElemanSeviyeAdi(doc, e) == sev;
         }
 
         /// <summary>Bir elemanın satır özeti: kimlik, tip/ad, seviye, ölçüler ve istenen parametreler.</summary>
@@ -374,7 +374,7 @@ namespace RalnoRel
             {
                 o["tip"] = Araclar.ElemanTipi(doc, e);
             }
-            o["seviye"] = Araclar.ElemanSeviyesi(doc, e);
+            o["seviye"] = Araclar.ElemanSeviyeAdi(doc, e);
 
             if (Araclar.ElemanAlani(e) is double alan) o["alan"] = b.AlanDis(alan);
             if (Araclar.ElemanHacmi(e) is double hacim) o["hacim"] = b.HacimDis(hacim);

@@ -62,7 +62,32 @@ public static partial class Araclar
     /// Tool registry keyed by tool name. Kaydet assigns by key, so a second registration under the
     /// same name replaces the first.
     /// </summary>
-    private static readonly Dictionary<string, Arac> araclar;
+    private static readonly Dictionary<string, Arac> araclar = new Dictionary<string, Arac>();
+
+    /// <summary>Kayıtlı bir araç: MCP tanımı, işleyicisi ve açık belge gerekip gerekmediği.</summary>
+    private class Arac
+    {
+        public JNesne Tanim;
+        public Func<Baglam, object> Islev;
+        public bool BelgeGerekmez;
+    }
+
+    /// <summary>KategoriAciklama'daki Türkçe anahtar kelimeler → yerleşik kategori.</summary>
+    private static readonly Dictionary<string, BuiltInCategory> kategoriAdlari = new Dictionary<string, BuiltInCategory>(StringComparer.OrdinalIgnoreCase)
+    {
+        ["duvar"] = BuiltInCategory.OST_Walls, ["doseme"] = BuiltInCategory.OST_Floors, ["tavan"] = BuiltInCategory.OST_Ceilings,
+        ["cati"] = BuiltInCategory.OST_Roofs, ["kapi"] = BuiltInCategory.OST_Doors, ["pencere"] = BuiltInCategory.OST_Windows,
+        ["kolon"] = BuiltInCategory.OST_Columns, ["tasiyici_kolon"] = BuiltInCategory.OST_StructuralColumns,
+        ["kiris"] = BuiltInCategory.OST_StructuralFraming, ["temel"] = BuiltInCategory.OST_StructuralFoundation,
+        ["mobilya"] = BuiltInCategory.OST_Furniture, ["dolap"] = BuiltInCategory.OST_Casework,
+        ["genel_model"] = BuiltInCategory.OST_GenericModel, ["merdiven"] = BuiltInCategory.OST_Stairs,
+        ["korkuluk"] = BuiltInCategory.OST_StairsRailing, ["oda"] = BuiltInCategory.OST_Rooms,
+        ["seviye"] = BuiltInCategory.OST_Levels, ["aks"] = BuiltInCategory.OST_Grids, ["antet"] = BuiltInCategory.OST_TitleBlocks,
+        ["yazi"] = BuiltInCategory.OST_TextNotes, ["aydinlatma"] = BuiltInCategory.OST_LightingFixtures,
+        ["vitrifiye"] = BuiltInCategory.OST_PlumbingFixtures, ["ozel_ekipman"] = BuiltInCategory.OST_SpecialityEquipment,
+        ["bitki"] = BuiltInCategory.OST_Planting, ["otopark"] = BuiltInCategory.OST_Parking,
+        ["giydirme_panel"] = BuiltInCategory.OST_CurtainWallPanels,
+    };
 
     private static void Hazirla()
     {
@@ -472,7 +497,7 @@ public static partial class Araclar
     }
 
     /// <summary>Malzemeyi isme göre bulur, yoksa oluşturur; renk/şeffaflık verilirse uygular.</summary>
-    private static Material MalzemeBulVeyaOlustur(Baglam b, string ad, List<object> renk, double? seffaflik)
+    private static Material MalzemeBulVeyaOlustur(Baglam b, string ad, List<object> renk, double? seffaflik = null)
     {
         // Name matching ignores case, and the first match found is used.
         Material m = new FilteredElementCollector(b.Doc).OfClass(typeof(Material)).Cast<Material>()

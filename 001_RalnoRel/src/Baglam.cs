@@ -76,14 +76,14 @@ public class Baglam
     /// parse error.
     /// </summary>
     public double? SayiN(string ad) => Var(ad) ? SayiCevir(Al(ad), ad) : (double?)null;
-    public double Sayi(string ad, double varsayilan) => SayiN(ad) ?? varsayilan;
+    public double Sayi(string ad, double varsayilan = 0) => SayiN(ad) ?? varsayilan;
     public double SayiZ(string ad) => SayiN(ad) ?? throw new AracHatasi($"`{ad}` gerekli.");
     /// <summary>
     /// Rounding uses the default midpoint-to-even rule: 2.5 gives 2 and 3.5 gives 4.
     /// </summary>
     public int Tam(string ad, int varsayilan) => (int)Math.Round(Sayi(ad, varsayilan));
 
-    public bool Mantik(string ad, bool varsayilan)
+    public bool Mantik(string ad, bool varsayilan = false)
     {
         var v = Al(ad);
         return v switch
@@ -157,6 +157,14 @@ public class Baglam
         if (el == null) throw new AracHatasi($"Eleman bulunamadı: {id}");
         return el;
     }
+
+    /// <summary>"idler" listesindeki id'ler (eleman aranmadan).</summary>
+    public IEnumerable<ElementId> IdDizi(string ad) => Liste(ad).Select(o => Kimlik.Yap((long)SayiCevir(o, ad)));
+
+    /// <summary>Revit'te şu an seçili elemanlar (seçim boşsa boş liste).</summary>
+    public List<Element> Secili() => UiDoc == null ? new List<Element>() : UiDoc.Selection.GetElementIds().Select(i => Doc.GetElement(i)).Where(e => e != null).ToList();
+
+    public Wall Duvar(string ad) => ElemanArg(ad) as Wall ?? throw new AracHatasi($"`{ad}` bir duvar id'si olmalı.");
 
     public Element ElemanArg(string ad)
     {
@@ -414,4 +422,213 @@ public class Baglam
     /// <summary>Tipin görünen adı: "Aile: Tip" ya da yalnızca tip adı.</summary>
     internal static string TipAd(ElementType t) =>
         !string.IsNullOrEmpty(t.FamilyName) ? t.FamilyName + ": " + t.Name : t.Name;
+
+    // ---------------- dosya ve proje ----------------
+
+    /// <summary>`aile_yukle` aracının işleyicisi.</summary>
+    public object AileYukle()
+    {
+        string yol = Metin("yol");
+        List<string> dosyalar = new List<string>();
+        if (Directory.Exists(yol))
+        {
+            // Bir klasördeki tüm .rfa dosyaları KlasordenYukle ile, tek işlemde yüklenir.
+            List<object> klasordekiler = Islem("Aile yükle", () => Araclar.KlasordenYukle(this, Directory.GetFiles(yol, "*.rfa").ToList()));
+            return new JNesne { ["yuklenen"] = klasordekiler.Count, ["aileler"] = klasordekiler };
+        }
+        else if (File.Exists(yol))
+        {
+            dosyalar.Add(yol);
+        }
+        else
+        {
+            throw new AracHatasi("Aile dosyası yok: " + yol);
+        }
+        List<object> yuklenenler = new List<object>();
+        // Aile yüklemek belgeyi değiştirir, bu yüzden bir Revit işlemi içinde yapılır.
+        Islem("Aile yükle", () =>
+        {
+            foreach (string dosya in dosyalar)
+            {
+                Family aile;
+                if (!Doc.LoadFamily(dosya, out aile))
+                {
+                    yuklenenler.Add(new JNesne { ["dosya"] = dosya, ["durum"] = "zaten yüklü veya uygun değil" });
+                    continue;
+                }
+                yuklenenler.Add(new JNesne
+                {
+                    ["dosya"] = dosya,
+                    ["aile"] = aile.Name,
+                    ["tipler"] = aile.GetFamilySymbolIds().Select(id => (Autodesk.Revit.DB.ElementType)Doc.GetElement(id))
+                        .Where(t => t != null).Select(t => Araclar.TipOzeti(this, t)).ToList()
+                });
+            }
+        });
+        return new JNesne { ["yuklenen"] = yuklenenler.Count, ["aileler"] = yuklenenler };
+    }
+
+    /// <summary>`proje_kaydet` aracının işleyicisi.</summary>
+    public object ProjeKaydet()
+    {
+        string yol = Metin("yol");
+        if (string.IsNullOrWhiteSpace(yol))
+        {
+            Doc.Save();
+            return new JNesne { ["mesaj"] = "Proje kaydedildi: " + Doc.PathName };
+        }
+        string klasor = Path.GetDirectoryName(yol);
+        if (!string.IsNullOrEmpty(klasor))
+        {
+            Directory.CreateDirectory(klasor);
+        }
+        SaveAsOptions secenek = new SaveAsOptions();
+        secenek.OverwriteExistingFile = true;
+        Doc.SaveAs(yol, secenek);
+        return new JNesne { ["mesaj"] = "Proje kaydedildi: " + yol };
+    }
+
+    /// <summary>`proje_ac` aracının işleyicisi.</summary>
+    public object ProjeAc()
+    {
+        bool yeni = Mantik("yeni");
+        string yol = Metin("yol");
+        if (string.IsNullOrWhiteSpace(yol) && !yeni)
+        {
+            throw new AracHatasi("`yol` veya `yeni: true` gerekli.");
+        }
+        Document acilan;
+        if (yeni)
+        {
+            string sablon = Metin("sablon");
+            if (string.IsNullOrEmpty(sablon))
+            {
+                sablon = Uyg.Application.DefaultProjectTemplate;
+            }
+            acilan = string.IsNullOrEmpty(sablon)
+                ? Uyg.Application.NewProjectDocument(UnitSystem.Metric)
+                : Uyg.Application.NewProjectDocument(sablon);
+            if (acilan == null)
+            {
+                throw new AracHatasi("Yeni proje oluşturulamadı (şablon: " + sablon + ").");
+            }
+        }
+        else
+        {
+            if (!File.Exists(yol))
+            {
+                throw new AracHatasi("Proje dosyası yok: " + yol);
+            }
+            OpenOptions secenek = new OpenOptions();
+            secenek.DetachFromCentralOption = DetachFromCentralOption.DoNotDetach;
+            ModelPath mp = ModelPathUtils.ConvertUserVisiblePathToModelPath(yol);
+            acilan = Uyg.Application.OpenDocumentFile(mp, secenek);
+        }
+        return new JNesne { ["mesaj"] = "Proje açıldı: " + acilan.Title, ["baslik"] = acilan.Title };
+    }
+
+    /// <summary>`disa_aktar` aracının işleyicisi.</summary>
+    public object DisaAktar()
+    {
+        string bicim = Metin("bicim").ToLowerInvariant();
+        string klasor = Metin("klasor");
+        if (string.IsNullOrEmpty(klasor))
+        {
+            klasor = Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
+                "Bridedex Astra");
+        }
+        Directory.CreateDirectory(klasor);
+        string ad = Metin("ad");
+        if (string.IsNullOrEmpty(ad))
+        {
+            ad = Doc.Title + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss");
+        }
+        List<ElementId> ids = new List<ElementId>();
+        foreach (object o in Liste("gorunusler"))
+        {
+            Element e;
+            long kimlik;
+            if (long.TryParse(Convert.ToString(o, CultureInfo.InvariantCulture), out kimlik))
+            {
+                e = Doc.GetElement(Kimlik.Yap(kimlik));
+            }
+            else
+            {
+                string al = Convert.ToString(o, CultureInfo.InvariantCulture);
+                e = new FilteredElementCollector(Doc).OfClass(typeof(View)).Cast<Element>()
+                    .FirstOrDefault(v => string.Equals(((View)v).IsTemplate ? "" : ((View)v).Name, al, StringComparison.OrdinalIgnoreCase) ||
+                                         v.Name.Equals(al, StringComparison.OrdinalIgnoreCase));
+            }
+            if (e != null)
+            {
+                ids.Add(e.Id);
+            }
+        }
+        if (ids.Count == 0)
+        {
+            View etkinGorunus = UiDoc != null ? UiDoc.ActiveView : null;
+            if (etkinGorunus != null)
+            {
+                ids.Add(etkinGorunus.Id);
+            }
+        }
+        if (bicim == "ifc")
+        {
+            IFCExportOptions secenek = new IFCExportOptions();
+            try
+            {
+                Doc.Export(klasor, ad + ".ifc", secenek);
+            }
+            catch (InvalidOperationException)
+            {
+                throw new AracHatasi("IFC dışa aktarma: Revit'in IFC desteği kurulu değil (Revit kurulumunu onarın).");
+            }
+            return new JNesne { ["mesaj"] = "IFC hazır", ["dosya"] = Path.Combine(klasor, ad + ".ifc") };
+        }
+        if (ids.Count == 0)
+        {
+            throw new AracHatasi("Dışa aktarılacak görünüş yok ve aktif görünüş bulunamadı ('gorunusler' verin).");
+        }
+        List<string> dosyalar = new List<string>();
+        if (bicim == "dwg")
+        {
+            DWGExportOptions secenek = new DWGExportOptions();
+            Doc.Export(klasor, ad, ids, secenek);
+            foreach (ElementId id in ids)
+            {
+                dosyalar.Add(Path.Combine(klasor, ad + "_" + ((View)Doc.GetElement(id)).Name + ".dwg"));
+            }
+        }
+        else if (bicim == "pdf")
+        {
+            PDFExportOptions secenek = new PDFExportOptions();
+            secenek.Combine = true;
+            if (Mantik("tek_dosya", true))
+            {
+                secenek.ExportQuality = PDFExportQualityType.DPI300;
+                secenek.FileName = ad;
+                Doc.Export(klasor, ids, secenek);
+                dosyalar.Add(Path.Combine(klasor, ad + ".pdf"));
+            }
+            else
+            {
+                foreach (ElementId id in ids)
+                {
+                    Element e = Doc.GetElement(id);
+                    secenek.FileName = ad + "_" + ((e is ViewSheet) ? ((ViewSheet)e).SheetNumber + "_" + e.Name : e.Name);
+                    Doc.Export(klasor, new List<ElementId> { id }, secenek);
+                    dosyalar.Add(Path.Combine(klasor, secenek.FileName + ".pdf"));
+                }
+            }
+        }
+        else
+        {
+            throw new AracHatasi("Bilinmeyen biçim: " + bicim);
+        }
+        return new JNesne { ["mesaj"] = bicim.ToUpperInvariant() + " dışa aktarıldı.", ["dosyalar"] = dosyalar };
+    }
+
+    /// <summary>`csharp_calistir` aracının işleyicisi: kod Betik şablonunda derlenip çalıştırılır.</summary>
+    public object CSharp() => Betik.Calistir(this, MetinZ("kod"), Mantik("islem", true));
 }

@@ -1,12 +1,10 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Microsoft.CSharp;
 
 namespace RalnoRel
 {
@@ -136,32 +134,18 @@ public static class AstraBetik
 
         private static Assembly Derle(string kaynak)
         {
-            using (var derleyici = new CSharpCodeProvider())
-            {
-                var prm = new CompilerParameters
-                {
-                    GenerateInMemory = true,
-                    GenerateExecutable = false,
-                    TreatWarningsAsErrors = false,
-                    WarningLevel = 0,
-                };
-                prm.ReferencedAssemblies.Add("System.dll");
-                prm.ReferencedAssemblies.Add("System.Core.dll");
-                prm.ReferencedAssemblies.Add("System.Xml.dll");
-                prm.ReferencedAssemblies.Add("System.Xml.Linq.dll");
-                foreach (var r in RevitReferanslari()) prm.ReferencedAssemblies.Add(r);
-
-                var sonuc = derleyici.CompileAssemblyFromSource(prm, kaynak);
-                if (sonuc.Errors.HasErrors)
-                {
-                    var hatalar = sonuc.Errors.Cast<CompilerError>()
-                        .Where(e => !e.IsWarning)
-                        .Take(10)
-                        .Select(e => string.Format("Satır {0}: {1} ({2})", e.Line, e.ErrorText, e.ErrorNumber));
-                    throw new AracHatasi("Derleme hatası (Revit 2023/2024: C# 5 sözdizimi):\n" + string.Join("\n", hatalar));
-                }
-                return sonuc.CompiledAssembly;
-            }
+            // .NET 8'de CodeDom derleyemez: kaynak Roslyn ile (AstraDerleyici) çalışma zamanının
+            // derlemeleri ve Revit API derlemeleri başvuru alınarak derlenir, bayt dizisinden yüklenir.
+            string calismaZamani = Path.GetDirectoryName(typeof(object).Assembly.Location);
+            var referanslar = ((AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES") as string) ?? "")
+                .Split(Path.PathSeparator)
+                .Where(r => string.Equals(Path.GetDirectoryName(r), calismaZamani, StringComparison.OrdinalIgnoreCase))
+                .Concat(RevitReferanslari())
+                .Distinct().ToArray();
+            byte[] derleme = AstraDerleyici.Derleyici.Derle(kaynak, referanslar, "AstraBetik_" + Guid.NewGuid().ToString("N"), out string hatalar);
+            if (derleme == null)
+                throw new AracHatasi("Derleme hatası (güncel C# sözdizimi):\n" + hatalar);
+            return Assembly.Load(derleme);
         }
     }
 }
