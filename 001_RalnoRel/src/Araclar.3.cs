@@ -735,7 +735,7 @@ public static partial class Araclar
                         var cizgi = Line.CreateBound(noktalar[i], noktalar[i + 1]);
                         // gorunus is set whenever detay is true, and sk whenever it is false, so
                         // the null-forgiving operators match the branch taken.
-                        var eleman = detay
+                        CurveElement eleman = detay
                             ? b.Doc.Create.NewDetailCurve(gorunus!, cizgi)
                             : b.Doc.Create.NewModelCurve(cizgi, sk!);
                         liste.Add(eleman.Id);

@@ -1,5 +1,7 @@
 // Stand-in of the Revit API (Revit, the host CAD program, is not rebuilt): the in-memory document,
 // its collector, transactions with snapshot rollback and an undo stack, failures and deletion.
+using Autodesk.Revit.DB.Architecture;
+
 namespace Autodesk.Revit.DB
 {
     public partial class Document

@@ -241,7 +241,7 @@ namespace Autodesk.Revit.DB
                 foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly))
                 {
                     object v = f.GetValue(k);
-                    if (v is Location or OverrideGraphicSettings or CompoundStructure or ScheduleDefinition)
+                    if (v is Autodesk.Revit.DB.Location or OverrideGraphicSettings or CompoundStructure or ScheduleDefinition)
                         f.SetValue(k, Kalici.Klonla(v));
                     else if (v is System.Collections.ICollection && v.GetType().IsGenericType)
                         f.SetValue(k, Activator.CreateInstance(v.GetType(), v));

@@ -74,7 +74,7 @@ namespace Autodesk.Revit.DB
     {
         public static Wall Create(Document doc, Curve curve, ElementId wallTypeId, ElementId levelId, double height, double offset, bool flip, bool structural)
         {
-            if (doc.GetElement(wallTypeId) is not WallType || doc.GetElement(levelId) is not Level)
+            if (doc.GetElement(wallTypeId) is not Autodesk.Revit.DB.WallType || doc.GetElement(levelId) is not Level)
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The wall type or level is not valid.");
             if (height <= 0) throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("height");
             var w = new Wall { kat = BuiltInCategory.OST_Walls, tipId = wallTypeId, seviyeId = levelId, konum = new LocationCurve { Egri = curve } };
@@ -83,7 +83,7 @@ namespace Autodesk.Revit.DB
             w.degerler["Structural"] = structural ? 1 : 0;
             w.ters = flip;
             doc.Ekle(w);
-            w.ad = w.WallType.Name;
+            w.ad = doc.GetElement(wallTypeId).Name;
             return w;
         }
         public static Wall Create(Document doc, Curve curve, ElementId levelId, bool structural) =>
