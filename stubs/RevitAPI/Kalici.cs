@@ -31,8 +31,8 @@ namespace Autodesk.Revit.DB
             {
                 case string s: return JsonValue.Create(s);
                 case bool b: return JsonValue.Create(b);
-                case Enum e: return JsonValue.Create(Convert.ToInt64(e));
-                case int or long or double or float: return JsonValue.Create(Convert.ToDouble(v));
+                case Enum e: return JsonValue.Create((double)Convert.ToInt64(e));
+                case var _ when t.IsPrimitive: return JsonValue.Create(Convert.ToDouble(v));
                 case System.Collections.IDictionary d:
                     var argumanlar = t.GetGenericArguments();
                     var ciftler = new JsonArray();
@@ -59,10 +59,7 @@ namespace Autodesk.Revit.DB
             if (t == typeof(string)) return (string)n;
             if (t == typeof(bool)) return (bool)n;
             if (t.IsEnum) return Enum.ToObject(t, (long)(double)n);
-            if (t == typeof(int)) return (int)(double)n;
-            if (t == typeof(long)) return (long)(double)n;
-            if (t == typeof(double)) return (double)n;
-            if (t == typeof(float)) return (float)(double)n;
+            if (t.IsPrimitive) return Convert.ChangeType((double)n, t);
             if (t.IsArray)
             {
                 var kaynak = (JsonArray)n;
