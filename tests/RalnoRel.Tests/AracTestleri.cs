@@ -74,11 +74,16 @@ public class AracTestleri(Eklenti e)
     public void Veri_araclari_metraj_ve_cizelge()
     {
         Kutu(60000);
-        var metraj = e.Basarili("metraj_al", new { kategori = "duvar" });
-        Assert.Contains("Generic - 200mm", metraj.Metin);
-        var cizelge = e.Basarili("cizelge_olustur", new { kategori = "duvar", alanlar = new[] { "Length", "Yok Boyle" } });
-        Assert.Contains("Length", cizelge.Metin);
-        Assert.Contains("Yok Boyle", cizelge.Metin);
+        var metraj = e.Basarili("metraj_al", new { kategori = "duvar", limit = 10000 }).Sonuc;
+        var grup = metraj["gruplar"].AsArray().Single(g => g["grup"].GetValue<string>() == "Basic Wall: Generic - 200mm");
+        var satirlar = metraj["satirlar"].AsArray().Where(r => r["tip"].GetValue<string>() == "Generic - 200mm").ToList();
+        Assert.Equal(satirlar.Count, grup["adet"].GetValue<int>());
+        Assert.Equal(satirlar.Sum(r => r["uzunluk"].GetValue<double>()), grup["toplam_uzunluk"].GetValue<double>(), 3);
+        Assert.Equal(satirlar.Sum(r => r["alan"].GetValue<double>()), grup["toplam_alan"].GetValue<double>(), 3);
+        Assert.Contains(satirlar, r => r["uzunluk"].GetValue<double>() == 5000 && r["alan"].GetValue<double>() == 15);
+        var cizelge = e.Basarili("cizelge_olustur", new { kategori = "duvar", alanlar = new[] { "Length", "Yok Boyle" } }).Sonuc;
+        Assert.Equal("[\"Length\"]", cizelge["alanlar"].ToJsonString());
+        Assert.Contains("Yok Boyle", cizelge["revit_uyarilari"][0].GetValue<string>());
         Assert.True(e.Arac("metraj_al", new { kategori = "uzay_gemisi" }).Hata);
     }
 
@@ -91,15 +96,22 @@ public class AracTestleri(Eklenti e)
         File.WriteAllText(rfa, "category=OST_Furniture\nplacement=OneLevelBased\ntype=450mm;Width=450;Depth=500;Height=900\n");
         Assert.Contains("450mm", e.Basarili("aile_yukle", new { yol = rfa }).Metin);
         Assert.True(e.Arac("aile_yukle", new { yol = Path.Combine(klasor, "yok.rfa") }).Hata);
+        File.WriteAllText(Path.Combine(klasor, "Masa.rfa"), "category=OST_Furniture\nplacement=OneLevelBased\ntype=1200 x 600mm;Width=1200;Depth=600;Height=750\n");
+        var klasorden = e.Basarili("aile_yukle", new { yol = klasor }).Metin;
+        Assert.Contains("1200 x 600mm", klasorden);
+        Assert.Contains("Sandalye", klasorden);
         string rvt = Path.Combine(klasor, "alt", "proje.rvt");
         e.Basarili("proje_kaydet", new { yol = rvt });
         Assert.True(File.Exists(rvt));
         e.Basarili("proje_ac", new { yol = rvt });
         Assert.True(e.Arac("proje_ac", new { }).Hata);
+        e.Basarili("proje_ac", new { yeni = true });
         e.Basarili("disa_aktar", new { bicim = "ifc", klasor, ad = "model" });
         Assert.True(File.Exists(Path.Combine(klasor, "model.ifc")));
         e.Basarili("disa_aktar", new { bicim = "pdf", klasor, ad = "plan" });
         Assert.True(File.Exists(Path.Combine(klasor, "plan.pdf")));
+        e.Basarili("disa_aktar", new { bicim = "dwg", klasor, ad = "cizim" });
+        Assert.NotEmpty(Directory.GetFiles(klasor, "cizim*.dwg"));
         Assert.True(e.Arac("disa_aktar", new { bicim = "xyz", klasor }).Hata);
         var kod = e.Basarili("csharp_calistir", new { kod = "yaz(doc.Title); return 6*7;" });
         Assert.Contains("42", kod.Metin);
