@@ -113,6 +113,38 @@ public class BaslangicTestleri(Eklenti e)
         finally { Kopru.Ornek.Baslat(); e.Baglan(); }
     }
 
+    private sealed class BosBolme : IDockablePaneProvider { public void SetupDockablePane(DockablePaneProviderData d) { } }
+
+    [Fact]
+    public void Revit_hazir_olunca_bolme_bir_kez_gosterilir()
+    {
+        try { e.Kontrollu.RegisterDockablePane(Uygulama.PanelId, "Astra MCP", new BosBolme()); }
+        catch (Autodesk.Revit.Exceptions.InvalidOperationException) { }
+        var bolme = e.Ui.GetDockablePane(Uygulama.PanelId);
+        bolme.Hide();
+        Ayarlar.Yaz("hosgeldin", false);
+        ExternalEvent.ApiIleCalistir(() => e.Kontrollu.ControlledApplication.RaiseApplicationInitialized(e.Ui));
+        Assert.True(SpinWait.SpinUntil(bolme.IsShown, 5000));
+        bolme.Hide();
+        ExternalEvent.ApiIleCalistir(() => e.Kontrollu.ControlledApplication.RaiseApplicationInitialized(e.Ui));
+        ExternalEvent.ApiIleCalistir(() => { });
+        Assert.False(SpinWait.SpinUntil(bolme.IsShown, 500));
+    }
+
+    [Fact]
+    public void Otomatik_kapaliysa_kopru_olusur_ama_baslamaz()
+    {
+        var eski = Kopru.Ornek;
+        Ayarlar.Yaz("otomatik", false);
+        try
+        {
+            ExternalEvent.ApiIleCalistir(() => new Uygulama().OnStartup(new UIControlledApplication(e.Ui)));
+            Assert.NotSame(eski, Kopru.Ornek);
+            Assert.False(Kopru.Ornek.Calisiyor);
+        }
+        finally { Ayarlar.Yaz("otomatik", true); eski.Durdur(); Kopru.Ornek.Baslat(); e.Baglan(); }
+    }
+
     [Fact]
     public void Proxy_pwsh_altinda_yanitlar_ve_kopruye_iletir()
     {
