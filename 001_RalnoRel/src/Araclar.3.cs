@@ -337,8 +337,8 @@ public static partial class Araclar
                     ["tip"] = TipTamAd(kapiPencere.Symbol),
                     ["duvar"] = Kimlik.Deger(duvar.Id),
                     ["konum"] = p is null ? null : new JNesne { ["x"] = b.Dis(p.Point.X), ["y"] = b.Dis(p.Point.Y) },
-                    ["genislik"] = b.Dis(kapiPencere.get_Parameter(BuiltInParameter.DOOR_WIDTH)?.AsDouble() ?? 0),
-                    ["yukseklik"] = b.Dis(kapiPencere.get_Parameter(BuiltInParameter.DOOR_HEIGHT)?.AsDouble() ?? 0),
+                    ["genislik"] = b.Dis((kapiPencere.get_Parameter(BuiltInParameter.DOOR_WIDTH) ?? kapiPencere.Symbol.get_Parameter(BuiltInParameter.DOOR_WIDTH))?.AsDouble() ?? 0),
+                    ["yukseklik"] = b.Dis((kapiPencere.get_Parameter(BuiltInParameter.DOOR_HEIGHT) ?? kapiPencere.Symbol.get_Parameter(BuiltInParameter.DOOR_HEIGHT))?.AsDouble() ?? 0),
                 };
             });
 

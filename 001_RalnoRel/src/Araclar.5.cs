@@ -60,8 +60,9 @@ namespace RalnoRel
             {
                 View v = gorunusler[i];
                 // A view that cannot go on this sheet is skipped with a warning. Its index i is
-                // still used up, so its horizontal slot is left empty.
-                if (!Viewport.CanAddViewToSheet(doc, sayfa.Id, v.Id))
+                // still used up, so its horizontal slot is left empty. Schedules are not viewports;
+                // they are placed as schedule instances below.
+                if (!(v is ViewSchedule) && !Viewport.CanAddViewToSheet(doc, sayfa.Id, v.Id))
                 {
                     b.Uyarilar.Add($"\"{v.Name}\" yerleştirilemedi (zaten bir paftada olabilir).");
                     continue;
@@ -202,9 +203,15 @@ namespace RalnoRel
                         fi = b.Doc.Create.NewFamilyInstance(Line.CreateBound(p, bitis), tip, seviye, yapi);
                         break;
                     case FamilyPlacementType.ViewBased:
-                    case FamilyPlacementType.Adaptive:
-                        // View-based and adaptive families are placed in the active view.
+                        // View-based families are placed in the active view.
                         fi = b.Doc.Create.NewFamilyInstance(p, tip, b.UiDoc.ActiveView);
+                        break;
+                    case FamilyPlacementType.Adaptive:
+                        // An adaptive instance is made with its own placement points, then moved so
+                        // that its first placement point lands on the point.
+                        fi = AdaptiveComponentInstanceUtils.CreateAdaptiveComponentInstance(b.Doc, tip);
+                        var ilkNokta = (ReferencePoint)b.Doc.GetElement(AdaptiveComponentInstanceUtils.GetInstancePlacementPointElementRefIds(fi)[0]);
+                        AdaptiveComponentInstanceUtils.MoveAdaptiveComponentInstance(fi, Transform.CreateTranslation(p - ilkNokta.Position), false);
                         break;
                     case FamilyPlacementType.OneLevelBasedHosted:
                         if (host == null) throw new AracHatasi("Bu aile bir ev sahibi (duvar/tavan/döşeme) ister; `host` id'si ver.");
@@ -271,9 +278,9 @@ namespace RalnoRel
                 if (p1.DistanceTo(p2) < 1e-3) continue;
 
                 Line cizgi = Line.CreateBound(p1, p2);
-                // When a segment starts off height z, a new plane is created at its own Z. That
-                // plane stays in use for the segments that follow.
-                if (!detay && Math.Abs(p1.Z - z) > 1e-6)
+                // When a segment starts off the current plane's height, a new plane is created at
+                // its own Z. That plane stays in use for the segments that follow at that height.
+                if (!detay && Math.Abs(p1.Z - sp!.GetPlane().Origin.Z) > 1e-6)
                     sp = SketchPlane.Create(b.Doc, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, p1.Z)));
 
                 ids.Add(detay

@@ -307,6 +307,11 @@ namespace RalnoRel
                         {
                             throw new AracHatasi("Yeni proje oluşturulamadı (şablon: " + sablon + ").");
                         }
+                        // Only a document read from a file can be made active, so the new project is first
+                        // saved under the temp folder.
+                        string gecici = Path.Combine(Path.GetTempPath(), acilan.Title + "_" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".rvt");
+                        acilan.SaveAs(gecici, new SaveAsOptions { OverwriteExistingFile = true });
+                        acilan = b.Uygulama.OpenAndActivateDocument(gecici).Document;
                     }
                     else
                     {
@@ -317,7 +322,7 @@ namespace RalnoRel
                         OpenOptions secenek = new OpenOptions();
                         secenek.DetachFromCentralOption = DetachFromCentralOption.DoNotDetach;
                         ModelPath mp = ModelPathUtils.ConvertUserVisiblePathToModelPath(yol);
-                        acilan = b.Uygulama.Application.OpenDocumentFile(mp, secenek);
+                        acilan = b.Uygulama.OpenAndActivateDocument(mp, secenek, false).Document;
                     }
                     return new JNesne { ["mesaj"] = "Proje açıldı: " + acilan.Title, ["baslik"] = acilan.Title };
                 }, false, false, true);
@@ -360,7 +365,7 @@ namespace RalnoRel
                             string al = Convert.ToString(o, CultureInfo.InvariantCulture);
                             e = new FilteredElementCollector(b.Doc).OfClass(typeof(View)).Cast<Element>()
                                 .FirstOrDefault(v => string.Equals(((View)v).IsTemplate ? "" : ((View)v).Name, al, StringComparison.OrdinalIgnoreCase) ||
-                                                     v.Name.Equals(al, StringComparison.OrdinalIgnoreCase));
+                                                     !((View)v).IsTemplate && v.Name.Equals(al, StringComparison.OrdinalIgnoreCase));
                         }
                         if (e != null)
                         {

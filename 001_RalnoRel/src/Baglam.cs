@@ -279,11 +279,10 @@ public class Baglam
         if (eslesen != null) return eslesen;
         var kismi = hepsi.Where(t => TipAd(t).IndexOf(ad, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
         if (kismi.Count == 1) return kismi[0];
-        // At most 15 names are listed; the " ..." marker is based on the total number of
-        // candidates.
+        // At most 15 names are listed; the " ..." marker shows that the listed names were cut.
         throw new AracHatasi((kismi.Count > 1 ? $"\"{ad}\" birden çok tiple eşleşti: " : $"Tip bulunamadı: \"{ad}\". Mevcut tipler: ") +
                              string.Join(" | ", (kismi.Count > 1 ? kismi : hepsi).Take(15).Select(t => TipAd(t))) +
-                             (hepsi.Count > 15 ? " ..." : "") + "  (tam liste için `tip_listesi`)");
+                             ((kismi.Count > 1 ? kismi : hepsi).Count > 15 ? " ..." : "") + "  (tam liste için `tip_listesi`)");
     }
 
     /// <summary>Pencere/kapı ailesi tipi: bulunamazsa hata verir, sembol aktifleştirilir.</summary>
@@ -512,6 +511,11 @@ public class Baglam
             {
                 throw new AracHatasi("Yeni proje oluşturulamadı (şablon: " + sablon + ").");
             }
+            // Only a document read from a file can be made active, so the new project is first
+            // saved under the temp folder.
+            string gecici = Path.Combine(Path.GetTempPath(), acilan.Title + "_" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".rvt");
+            acilan.SaveAs(gecici, new SaveAsOptions { OverwriteExistingFile = true });
+            acilan = Uyg.OpenAndActivateDocument(gecici).Document;
         }
         else
         {
@@ -522,7 +526,7 @@ public class Baglam
             OpenOptions secenek = new OpenOptions();
             secenek.DetachFromCentralOption = DetachFromCentralOption.DoNotDetach;
             ModelPath mp = ModelPathUtils.ConvertUserVisiblePathToModelPath(yol);
-            acilan = Uyg.Application.OpenDocumentFile(mp, secenek);
+            acilan = Uyg.OpenAndActivateDocument(mp, secenek, false).Document;
         }
         return new JNesne { ["mesaj"] = "Proje açıldı: " + acilan.Title, ["baslik"] = acilan.Title };
     }
@@ -558,7 +562,7 @@ public class Baglam
                 string al = Convert.ToString(o, CultureInfo.InvariantCulture);
                 e = new FilteredElementCollector(Doc).OfClass(typeof(View)).Cast<Element>()
                     .FirstOrDefault(v => string.Equals(((View)v).IsTemplate ? "" : ((View)v).Name, al, StringComparison.OrdinalIgnoreCase) ||
-                                         v.Name.Equals(al, StringComparison.OrdinalIgnoreCase));
+                                         !((View)v).IsTemplate && v.Name.Equals(al, StringComparison.OrdinalIgnoreCase));
             }
             if (e != null)
             {

@@ -41,6 +41,7 @@ namespace RalnoRel
         private ScrollViewer gunlukKaydir;
         private CheckBox otomatik;
         private readonly DispatcherTimer zamanlayici;
+        private readonly Action<GunlukKaydi> eklendi;
         public static bool Gorunur { get; private set; }
         private static Window pencere;
 
@@ -62,9 +63,10 @@ namespace RalnoRel
             Content = Olustur();
 
             // Log events can be raised from any thread, so each row is marshalled onto this page's
-            // dispatcher before it touches the UI. The subscription is never removed, so every
-            // Panel created keeps receiving rows.
-            Gunluk.Eklendi += k => Dispatcher.BeginInvoke((Action)(() => SatirEkle(k)));
+            // dispatcher before it touches the UI. The standalone window's panel is unsubscribed
+            // when its window closes; the docked pane's stays for the session.
+            eklendi = k => Dispatcher.BeginInvoke((Action)(() => SatirEkle(k)));
+            Gunluk.Eklendi += eklendi;
             // Entries written before this panel existed are replayed, so a freshly opened panel
             // shows the earlier history. This must come after Olustur, because SatirEkle needs
             // gunluk and gunlukKaydir.
@@ -107,8 +109,8 @@ namespace RalnoRel
             // centres it on that owner.
             new WindowInteropHelper(pencere).Owner = sahip;
             // Clearing the static reference on close lets the next PencereAc build a new window
-            // rather than reuse a closed one.
-            pencere.Closed += (s, e) => { pencere = null; Gorunur = false; };
+            // rather than reuse a closed one; the closed window's panel stops taking log rows.
+            pencere.Closed += (s, e) => { Gunluk.Eklendi -= ((Panel)pencere.Content).eklendi; pencere = null; Gorunur = false; };
             pencere.Show();
         }
 

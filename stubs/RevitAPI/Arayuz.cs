@@ -99,6 +99,16 @@ namespace Autodesk.Revit.UI
             Bolmeler.TryGetValue(id.Guid, out var p) ? p : throw new Autodesk.Revit.Exceptions.InvalidOperationException("The pane is not registered.");
         /// <summary>Queued; the API thread runs it once the current handler returns.</summary>
         public void PostCommand(RevitCommandId id) => Komutlar.Enqueue(id);
+        /// <summary>Opens the file, or takes the document already open from it, and makes it the active one.</summary>
+        public UIDocument OpenAndActivateDocument(string fileName)
+        {
+            if (ActiveUIDocument?.Document.IsModifiable == true) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The active document is modifiable.");
+            var d = Application.OpenDocumentFile(fileName);
+            if (ActiveUIDocument?.Document != d) ActiveUIDocument = new UIDocument(d);
+            return ActiveUIDocument;
+        }
+        public UIDocument OpenAndActivateDocument(ModelPath modelPath, OpenOptions openOptions, bool detachAndPrompt) =>
+            OpenAndActivateDocument(ModelPathUtils.ConvertModelPathToUserVisiblePath(modelPath));
         internal void BostaOl() => Idling?.Invoke(this, new Autodesk.Revit.UI.Events.IdlingEventArgs());
     }
 

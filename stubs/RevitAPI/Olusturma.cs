@@ -39,7 +39,9 @@ namespace Autodesk.Revit.Creation
         public FamilyInstance NewFamilyInstance(Line line, FamilySymbol symbol, Level level, StructuralType structuralType) =>
             Ornek(symbol, new LocationCurve { Egri = line }, level, null, structuralType);
         public FamilyInstance NewFamilyInstance(XYZ origin, FamilySymbol symbol, View specView) =>
-            Ornek(symbol, new LocationPoint { Nokta = origin }, null, null, StructuralType.NonStructural, specView);
+            symbol?.Family.FamilyPlacementType is FamilyPlacementType.ViewBased or FamilyPlacementType.CurveBasedDetail
+                ? Ornek(symbol, new LocationPoint { Nokta = origin }, null, null, StructuralType.NonStructural, specView)
+                : throw new Autodesk.Revit.Exceptions.ArgumentException("The symbol is not of a view-specific family.");
         public FamilyInstance NewFamilyInstance(Reference reference, XYZ location, XYZ referenceDirection, FamilySymbol symbol)
         {
             var hedef = d.GetElement(reference);
@@ -112,7 +114,7 @@ namespace Autodesk.Revit.DB
 {
     public static class ElementTransformUtils
     {
-        private static void Uygula(Document doc, Element e, Transform t)
+        internal static void Uygula(Document doc, Element e, Transform t)
         {
             switch (e)
             {
@@ -171,6 +173,38 @@ namespace Autodesk.Revit.DB
             var hedef = mirrorCopies ? CopyElements(doc, ids, XYZ.Zero).Select(doc.GetElement).ToList() : Kume(doc, ids);
             foreach (var e in hedef) Uygula(doc, e, t);
             return mirrorCopies ? hedef.Select(e => e.Id).ToList() : new List<ElementId>();
+        }
+    }
+
+    /// <summary>An adaptive instance's placement point; here each instance has one, made at the origin.</summary>
+    public class ReferencePoint : Element
+    {
+        internal long ornek;
+        public XYZ Position
+        {
+            get => ((LocationPoint)konum).Nokta;
+            set { belge.DegisiklikKontrol(); ((LocationPoint)konum).Nokta = value; }
+        }
+        internal override IEnumerable<long> Bagli() => new[] { ornek };
+    }
+
+    public static class AdaptiveComponentInstanceUtils
+    {
+        public static FamilyInstance CreateAdaptiveComponentInstance(Document doc, FamilySymbol famSymb)
+        {
+            if (famSymb?.Family.FamilyPlacementType != FamilyPlacementType.Adaptive)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The symbol is not an adaptive family symbol.");
+            var f = doc.Create.NewFamilyInstance(XYZ.Zero, famSymb, StructuralType.NonStructural);
+            doc.Ekle(new ReferencePoint { konum = new LocationPoint { Nokta = XYZ.Zero }, ornek = f.id.Value });
+            return f;
+        }
+        public static IList<ElementId> GetInstancePlacementPointElementRefIds(FamilyInstance famInst) =>
+            famInst.Document.Elemanlar.Values.OfType<ReferencePoint>().Where(p => p.ornek == famInst.Id.Value).Select(p => p.Id).ToList();
+        public static void MoveAdaptiveComponentInstance(FamilyInstance famInst, Transform trf, bool unHost)
+        {
+            famInst.Document.DegisiklikKontrol();
+            foreach (var e in GetInstancePlacementPointElementRefIds(famInst).Select(famInst.Document.GetElement).Append(famInst))
+                ElementTransformUtils.Uygula(famInst.Document, e, trf);
         }
     }
 }

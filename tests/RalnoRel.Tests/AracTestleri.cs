@@ -32,6 +32,10 @@ public class AracTestleri(Eklenti e)
         long plan = e.Basarili("gorunum_ac", new { gorunus = "Level 1" }).Sonuc["id"].GetValue<long>();
         e.Basarili("yazi_ekle", new { metin = "Not", konum = new[] { 100, 100 }, gorunus = plan });
         e.Basarili("aile_yerlestir", new { tip = "Desk", konum = new[] { 21000, 1000 } });
+        string panel = Path.Combine(e.Klasor, "Panel.rfa");
+        File.WriteAllText(panel, "category=OST_GenericModel\nplacement=Adaptive\ntype=Panel;Width=1000\n");
+        e.Basarili("aile_yukle", new { yol = panel });
+        Assert.Equal(3000, e.Basarili("aile_yerlestir", new { tip = "Panel", konum = new[] { 3000, 2000 } }).Sonuc["elemanlar"][0]["x"].GetValue<double>());
     }
 
     [Fact]
@@ -39,8 +43,10 @@ public class AracTestleri(Eklenti e)
     {
         var plan = e.Basarili("gorunus_olustur", new { tur = "3b", ad = "Test 3B" });
         e.Basarili("gorunum_ac", new { gorunus = "Test 3B" });
-        var pafta = e.Basarili("pafta_olustur", new { numara = "T-101", ad = "Test", gorunusler = new[] { "Test 3B" } });
+        long cizelge = e.Basarili("cizelge_olustur", new { kategori = "kapi" }).Sonuc["id"].GetValue<long>();
+        var pafta = e.Basarili("pafta_olustur", new { numara = "T-101", ad = "Test", gorunusler = new object[] { "Test 3B", cizelge } });
         Assert.Equal("T-101", pafta.Sonuc["numara"].GetValue<string>());
+        Assert.Equal(2, pafta.Sonuc["yerlesen"].AsArray().Count);
         var goruntu = e.Arac("gorunum_goruntusu", new { gorunus = "Test 3B", genislik = 300 });
         Assert.False(goruntu.Hata, goruntu.Metin);
         e.Basarili("gorunum_ac", new { gorunus = "Level 1" });
@@ -106,6 +112,7 @@ public class AracTestleri(Eklenti e)
         e.Basarili("proje_ac", new { yol = rvt });
         Assert.True(e.Arac("proje_ac", new { }).Hata);
         e.Basarili("proje_ac", new { yeni = true });
+        Assert.NotEqual("proje", e.Basarili("proje_bilgisi").Sonuc["ad"].GetValue<string>());
         e.Basarili("disa_aktar", new { bicim = "ifc", klasor, ad = "model" });
         Assert.True(File.Exists(Path.Combine(klasor, "model.ifc")));
         e.Basarili("disa_aktar", new { bicim = "pdf", klasor, ad = "plan" });
@@ -113,6 +120,8 @@ public class AracTestleri(Eklenti e)
         e.Basarili("disa_aktar", new { bicim = "dwg", klasor, ad = "cizim" });
         Assert.NotEmpty(Directory.GetFiles(klasor, "cizim*.dwg"));
         Assert.True(e.Arac("disa_aktar", new { bicim = "xyz", klasor }).Hata);
+        e.Basarili("proje_ac", new { yol = rvt });
+        Assert.Equal("proje", e.Basarili("proje_bilgisi").Sonuc["ad"].GetValue<string>());
         var kod = e.Basarili("csharp_calistir", new { kod = "yaz(doc.Title); return 6*7;" });
         Assert.Contains("42", kod.Metin);
         Assert.Contains("Derleme", e.Arac("csharp_calistir", new { kod = "return 6*;" }).Metin);

@@ -27,6 +27,7 @@ public sealed class Eklenti : IDisposable
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Klasor, "veri"));
         Environment.SetEnvironmentVariable("CODEX_HOME", Path.Combine(Klasor, "codex"));
         Environment.SetEnvironmentVariable("BRIDEDEX_ASTRA_KAYIT_YOK", "1");
+        Environment.SetEnvironmentVariable("TMPDIR", Klasor);
         var app = new Application();
         Ui = new UIApplication(app);
         ExternalEvent.Baslat(Ui);
