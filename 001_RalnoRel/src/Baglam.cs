@@ -280,9 +280,10 @@ public class Baglam
         var kismi = hepsi.Where(t => TipAd(t).IndexOf(ad, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
         if (kismi.Count == 1) return kismi[0];
         // At most 15 names are listed; the " ..." marker shows that the listed names were cut.
+        var liste = kismi.Count > 1 ? kismi : hepsi;
         throw new AracHatasi((kismi.Count > 1 ? $"\"{ad}\" birden çok tiple eşleşti: " : $"Tip bulunamadı: \"{ad}\". Mevcut tipler: ") +
-                             string.Join(" | ", (kismi.Count > 1 ? kismi : hepsi).Take(15).Select(t => TipAd(t))) +
-                             ((kismi.Count > 1 ? kismi : hepsi).Count > 15 ? " ..." : "") + "  (tam liste için `tip_listesi`)");
+                             string.Join(" | ", liste.Take(15).Select(t => TipAd(t))) +
+                             (liste.Count > 15 ? " ..." : "") + "  (tam liste için `tip_listesi`)");
     }
 
     /// <summary>Pencere/kapı ailesi tipi: bulunamazsa hata verir, sembol aktifleştirilir.</summary>
