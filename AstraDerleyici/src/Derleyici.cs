@@ -12,7 +12,7 @@ public static class Derleyici
         // Missing reference paths are dropped silently, so a bad path shows up later as
         // unresolved-type errors rather than a file error; the sequence is lazy and is enumerated
         // when the compilation is created.
-        var refleks = referanslar.Where(File.Exists).Select(r =>
+        var metadataReferanslari = referanslar.Where(File.Exists).Select(r =>
             MetadataReference.CreateFromFile(r));
 
         var opsiyonlar = new CSharpCompilationOptions(
@@ -20,7 +20,7 @@ public static class Derleyici
             optimizationLevel: OptimizationLevel.Release,
             allowUnsafe: true);
 
-        var derleme = CSharpCompilation.Create(derlemeAdi, [agac], refleks, opsiyonlar);
+        var derleme = CSharpCompilation.Create(derlemeAdi, [agac], metadataReferanslari, opsiyonlar);
 
         using var ms = new MemoryStream();
         var sonuc = derleme.Emit(ms);

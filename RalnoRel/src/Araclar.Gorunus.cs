@@ -121,13 +121,13 @@ public static partial class Araclar
                         // Orientation needs both an eye point and a target. Together they also
                         // make perspective the default; otherwise an isometric view is created
                         // unless `perspektif` is true.
-                        bool gosterilecek3B = b.Var("goz") && b.Var("hedef");
+                        bool gozVeHedefVar = b.Var("goz") && b.Var("hedef");
 
-                        var v3 = b.Mantik("perspektif", gosterilecek3B)
+                        var v3 = b.Mantik("perspektif", gozVeHedefVar)
                             ? View3D.CreatePerspective(doc, f3.Id)
                             : View3D.CreateIsometric(doc, f3.Id);
 
-                        if (gosterilecek3B)
+                        if (gozVeHedefVar)
                         {
                             var goz = b.Nokta("goz");
                             var yon = (b.Nokta("hedef") - goz).Normalize();

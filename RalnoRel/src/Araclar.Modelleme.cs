@@ -623,10 +623,10 @@ public static partial class Araclar
                 // The active view is reused only if it is a floor plan of the same level.
                 // Otherwise the first non-template floor plan of that level is searched for, and
                 // this may be null.
-                var sahte = b.UiDoc.ActiveView as ViewPlan;
-                ViewPlan plan = sahte?.GenLevel?.Id == seviye.Id
-                    && sahte.ViewType == ViewType.FloorPlan
-                    ? sahte
+                var aktifPlan = b.UiDoc.ActiveView as ViewPlan;
+                ViewPlan plan = aktifPlan?.GenLevel?.Id == seviye.Id
+                    && aktifPlan.ViewType == ViewType.FloorPlan
+                    ? aktifPlan
                     : new FilteredElementCollector(b.Doc).OfClass(typeof(ViewPlan)).Cast<ViewPlan>()
                         .FirstOrDefault(v => !v.IsTemplate && v.ViewType == ViewType.FloorPlan
                             && v.GenLevel?.Id == seviye.Id);

@@ -44,14 +44,14 @@ namespace RalnoRel
             doc.Regenerate();
 
             // Antet varsa onun sınırlarını al; yoksa sayfanın dış çerçevesini kullan
-            BoundingBoxUV ict = sayfa.Outline;
-            double xmin = ict.Min.U, xmax = ict.Max.U, ymin = ict.Min.V, ymax = ict.Max.V;
+            BoundingBoxUV cerceve = sayfa.Outline;
+            double xmin = cerceve.Min.U, xmax = cerceve.Max.U, ymin = cerceve.Min.V, ymax = cerceve.Max.V;
             // The placed title block's extents, in sheet coordinates, replace the sheet outline as
             // the layout area when one is found.
-            BoundingBoxXYZ? ab = new FilteredElementCollector(doc, sayfa.Id).OfCategory(BuiltInCategory.OST_TitleBlocks).FirstElement()?.get_BoundingBox(sayfa);
-            if (ab != null)
+            BoundingBoxXYZ? antetKutusu = new FilteredElementCollector(doc, sayfa.Id).OfCategory(BuiltInCategory.OST_TitleBlocks).FirstElement()?.get_BoundingBox(sayfa);
+            if (antetKutusu != null)
             {
-                xmin = ab.Min.X; xmax = ab.Max.X; ymin = ab.Min.Y; ymax = ab.Max.Y;
+                xmin = antetKutusu.Min.X; xmax = antetKutusu.Max.X; ymin = antetKutusu.Min.Y; ymax = antetKutusu.Max.Y;
             }
 
             List<object> yerlesenler = new List<object>();
@@ -77,9 +77,9 @@ namespace RalnoRel
                 XYZ merkez = new XYZ(xmin + (xmax - xmin) * (i + 0.5) / n * 0.85 + (xmax - xmin) * 0.02,
                                      (ymin + ymax) / 2, 0);
 
-                if (v is ViewSchedule takvim)
+                if (v is ViewSchedule cizelge)
                 {
-                    ScheduleSheetInstance ssi = ScheduleSheetInstance.Create(doc, sayfa.Id, takvim.Id, merkez);
+                    ScheduleSheetInstance ssi = ScheduleSheetInstance.Create(doc, sayfa.Id, cizelge.Id, merkez);
                     yerlesenler.Add(new JNesne { ["gorunus"] = v.Name, ["id"] = Kimlik.Deger(ssi.Id) });
                 }
                 else

@@ -141,13 +141,13 @@ public static partial class Araclar
                 // Counts non-type elements in model categories, plus spatial elements whose
                 // category may not be a model category. Views are excluded. Only the 30 largest
                 // category groups are kept.
-                var sayicik = new FilteredElementCollector(doc).WhereElementIsNotElementType()
+                var kategoriGruplari = new FilteredElementCollector(doc).WhereElementIsNotElementType()
                     .Where(e => e.Category != null && (e.Category.CategoryType == CategoryType.Model || e is Autodesk.Revit.DB.SpatialElement))
                     .Where(e => e is not Autodesk.Revit.DB.View)
                     .GroupBy(e => e.Category.Name)
                     .OrderByDescending(g => g.Count()).Take(30);
                 var sayilar = new JNesne();
-                foreach (var g in sayicik) sayilar[g.Key] = g.Count();
+                foreach (var g in kategoriGruplari) sayilar[g.Key] = g.Count();
                 // The active view may be null, and then "aktif_gorunus" is null.
                 View? av = b.UiDoc.ActiveView;
                 ProjectInfo pi = doc.ProjectInformation;

@@ -266,7 +266,7 @@ public class Baglam
         }
 
         // A numeric id is returned even if it falls outside the requested category or class.
-        if (long.TryParse(ad, out var id) && Doc.GetElement(Kimlik.Yap(id)) is ElementType under) return under;
+        if (long.TryParse(ad, out var id) && Doc.GetElement(Kimlik.Yap(id)) is ElementType idTipi) return idTipi;
 
         var hepsi = Adaylar().ToList();
         // Matching order is: "Family: Type" exact, then case-insensitive, then bare type name
@@ -560,10 +560,10 @@ public class Baglam
             }
             else
             {
-                string al = Convert.ToString(o, CultureInfo.InvariantCulture);
+                string gorunusAdi = Convert.ToString(o, CultureInfo.InvariantCulture);
                 e = new FilteredElementCollector(Doc).OfClass(typeof(View)).Cast<Element>()
-                    .FirstOrDefault(v => string.Equals(((View)v).IsTemplate ? "" : ((View)v).Name, al, StringComparison.OrdinalIgnoreCase) ||
-                                         !((View)v).IsTemplate && v.Name.Equals(al, StringComparison.OrdinalIgnoreCase));
+                    .FirstOrDefault(v => string.Equals(((View)v).IsTemplate ? "" : ((View)v).Name, gorunusAdi, StringComparison.OrdinalIgnoreCase) ||
+                                         !((View)v).IsTemplate && v.Name.Equals(gorunusAdi, StringComparison.OrdinalIgnoreCase));
             }
             if (e != null)
             {

@@ -95,8 +95,8 @@ namespace RalnoRel
         /// <summary>Bir TOML tablosunu (ve altındaki alt tabloları) metinden ayırır.</summary>
         private static void TomlAyir(string metin, string baslik, out string kalan, out string cikan)
         {
-            var a = new List<string>();
-            var b = new List<string>();
+            var kalanSatirlar = new List<string>();
+            var cikanSatirlar = new List<string>();
             bool icinde = false;
             foreach (var satir in metin.Split('\n'))
             {
@@ -107,10 +107,10 @@ namespace RalnoRel
                     string ad = (p > 0 ? kirp.Substring(1, p - 1) : kirp.Substring(1)).Trim().Replace("\"", "").Replace("'", "");
                     icinde = ad == baslik;
                 }
-                (icinde ? b : a).Add(satir);
+                (icinde ? cikanSatirlar : kalanSatirlar).Add(satir);
             }
-            kalan = string.Join("\n", a);
-            cikan = string.Join("\n", b.Where(x => x.Trim().Length > 0));
+            kalan = string.Join("\n", kalanSatirlar);
+            cikan = string.Join("\n", cikanSatirlar.Where(x => x.Trim().Length > 0));
         }
 
         private static string JsonKaydet(string yol)

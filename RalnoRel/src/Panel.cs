@@ -169,11 +169,11 @@ namespace RalnoRel
             DockPanel.SetDock(ikon, Dock.Left);
             baslik.Children.Add(ikon);
 
-            var webid = Dugme("bridedex.com ↗", () => Ac("https://bridedex.com"),
+            var webDugmesi = Dugme("bridedex.com ↗", () => Ac("https://bridedex.com"),
                 false, false, true);
-            webid.VerticalAlignment = VerticalAlignment.Center;
-            DockPanel.SetDock(webid, Dock.Right);
-            baslik.Children.Add(webid);
+            webDugmesi.VerticalAlignment = VerticalAlignment.Center;
+            DockPanel.SetDock(webDugmesi, Dock.Right);
+            baslik.Children.Add(webDugmesi);
 
             var yazilar = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
             yazilar.Children.Add(new TextBlock
