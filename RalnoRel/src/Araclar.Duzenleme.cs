@@ -285,7 +285,7 @@ namespace RalnoRel
                                 throw new AracHatasi($"Bilinmeyen eylem: {eylem}");
                         }
                     });
-                    return new JNesne { ["gorunus"] = ((Autodesk.Revit.DB.Element)view).Name, ["eylem"] = eylem, ["eleman_sayisi"] = idler.Count };
+                    return new JNesne { ["gorunus"] = view.Name, ["eylem"] = eylem, ["eleman_sayisi"] = idler.Count };
                 });
 
             Kaydet("geri_al", "Geri al",

@@ -141,7 +141,7 @@ public static partial class Araclar
                 {
                     // This is a direct cast, so an element that is not a Room fails here with a
                     // cast exception rather than with AracHatasi.
-                    var oda = (Autodesk.Revit.DB.Architecture.Room)b.ElemanArg("oda");
+                    var oda = (Room)b.ElemanArg("oda");
                     // The level comes from the room, not from the seviye argument. If the LevelId
                     // does not resolve, the cast of null leaves taban null, which is caught below.
                     taban = (Level)b.Doc.GetElement(oda.LevelId);
@@ -636,13 +636,13 @@ public static partial class Araclar
 
                 var odalar = b.Islem("Oda oluştur", () =>
                 {
-                    var liste = new List<Autodesk.Revit.DB.Architecture.Room>();
+                    var liste = new List<Room>();
                     if (otomatik)
                     {
                         // NewRooms2 fills the level's enclosed regions. ad and numara are not
                         // applied in this branch.
                         foreach (var id in b.Doc.Create.NewRooms2(seviye))
-                            if (b.Doc.GetElement(id) is Autodesk.Revit.DB.Architecture.Room r) liste.Add(r);
+                            if (b.Doc.GetElement(id) is Room r) liste.Add(r);
                     }
                     else
                     {

@@ -94,7 +94,7 @@ namespace RalnoRel
                 ["id"] = Kimlik.Deger(sayfa.Id),
                 ["numara"] = sayfa.SheetNumber,
                 ["ad"] = sayfa.Name,
-                ["antet"] = antet != null ? Araclar.TipTamAd(antet) : null,
+                ["antet"] = antet != null ? TipTamAd(antet) : null,
                 ["yerlesen"] = yerlesenler
             };
         }
@@ -110,13 +110,13 @@ namespace RalnoRel
             {
                 ElementType tip = b.Tip(b.Metin("tip"), BuiltInCategory.OST_Ceilings, typeof(CeilingType), ElementTypeGroup.CeilingType);
                 e = Ceiling.Create(b.Doc, new List<CurveLoop> { dongu }, tip.Id, seviye.Id);
-                if (ofset != null) Araclar.ParametreYaz(e, BuiltInParameter.CEILING_HEIGHTABOVELEVEL_PARAM, ofset.Value);
+                if (ofset != null) ParametreYaz(e, BuiltInParameter.CEILING_HEIGHTABOVELEVEL_PARAM, ofset.Value);
             }
             else
             {
                 ElementType tip = b.Tip(b.Metin("tip"), BuiltInCategory.OST_Floors, typeof(FloorType), ElementTypeGroup.FloorType);
                 e = Floor.Create(b.Doc, new List<CurveLoop> { dongu }, tip.Id, seviye.Id);
-                if (ofset != null) Araclar.ParametreYaz(e, BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, ofset.Value);
+                if (ofset != null) ParametreYaz(e, BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, ofset.Value);
                 if (b.Mantik("tasiyici", false))
                     e.get_Parameter(BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL)?.Set(1);
             }
@@ -155,7 +155,7 @@ namespace RalnoRel
                 idx++;
             }
             if (ofset != null)
-                Araclar.ParametreYaz(cati, BuiltInParameter.ROOF_LEVEL_OFFSET_PARAM, ofset.Value);
+                ParametreYaz(cati, BuiltInParameter.ROOF_LEVEL_OFFSET_PARAM, ofset.Value);
             return cati;
         }
 
@@ -168,7 +168,7 @@ namespace RalnoRel
             FamilySymbol tip = b.AileTipi(b.Metin("tip"), kat);
             FamilyInstance fi = b.Doc.Create.NewFamilyInstance(p, tip, duvar, seviye, StructuralType.NonStructural);
             if (b.SayiN("parapet") is double y)
-                Araclar.ParametreYaz(fi, BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM, b.Ic(y));
+                ParametreYaz(fi, BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM, b.Ic(y));
             if (b.Mantik("yuzu_cevir", false)) fi.flipFacing();
             if (b.Mantik("eli_cevir", false)) fi.flipHand();
             return fi;
@@ -318,11 +318,11 @@ namespace RalnoRel
 
         static bool MalzemeUyar(string? ara, Material x) => AdUyar(ara, x.Name);
 
-        static bool TipUyar(string? ara, ElementType t) => AdUyar(ara, Araclar.TipTamAd(t));
+        static bool TipUyar(string? ara, ElementType t) => AdUyar(ara, TipTamAd(t));
 
         internal static object TipOzeti(Baglam b, ElementType t)
         {
-            JNesne o = new JNesne { ["id"] = Kimlik.Deger(t.Id), ["tam_ad"] = Araclar.TipTamAd(t) };
+            JNesne o = new JNesne { ["id"] = Kimlik.Deger(t.Id), ["tam_ad"] = TipTamAd(t) };
 
             // duvar / tavan / döşeme / çatı kalınlığı
             if (t is WallType wt) { o["kalinlik"] = b.Dis(wt.Width); o["tur"] = wt.Kind.ToString(); }
@@ -353,18 +353,18 @@ namespace RalnoRel
             switch (grupla)
             {
                 case "yok": return "hepsi";
-                case "tip": return Araclar.ElemanTipi(doc, e);
-                case "seviye": return Araclar.ElemanSeviyeAdi(doc, e) ?? "(seviyesiz)";
+                case "tip": return ElemanTipi(doc, e);
+                case "seviye": return ElemanSeviyeAdi(doc, e) ?? "(seviyesiz)";
                 default:
-                    Parameter? p = Araclar.ParametreBul(e, grupla, false);
-                    return Araclar.ParametreDegeri(doc, p) ?? "(boş)";
+                    Parameter? p = ParametreBul(e, grupla, false);
+                    return ParametreDegeri(doc, p) ?? "(boş)";
             }
         }
 
         static bool SeviyesiEsit(Document doc, Element e, string? sev)
         {
             // Two null levels compare equal, so a null level selects elements that have no level.
-            return Araclar.ElemanSeviyeAdi(doc, e) == sev;
+            return ElemanSeviyeAdi(doc, e) == sev;
         }
 
         /// <summary>Bir elemanın satır özeti: kimlik, tip/ad, seviye, ölçüler ve istenen parametreler.</summary>
@@ -379,25 +379,25 @@ namespace RalnoRel
             }
             else
             {
-                o["tip"] = Araclar.ElemanTipi(doc, e);
+                o["tip"] = ElemanTipi(doc, e);
             }
-            o["seviye"] = Araclar.ElemanSeviyeAdi(doc, e);
+            o["seviye"] = ElemanSeviyeAdi(doc, e);
 
-            if (Araclar.ElemanAlani(e) is double alan) o["alan"] = b.AlanDis(alan);
-            if (Araclar.ElemanHacmi(e) is double hacim) o["hacim"] = b.HacimDis(hacim);
-            if (Araclar.ElemanUzunlugu(e) is double uzunluk) o["uzunluk"] = b.Dis(uzunluk);
+            if (ElemanAlani(e) is double alan) o["alan"] = b.AlanDis(alan);
+            if (ElemanHacmi(e) is double hacim) o["hacim"] = b.HacimDis(hacim);
+            if (ElemanUzunlugu(e) is double uzunluk) o["uzunluk"] = b.Dis(uzunluk);
 
             foreach (string ad in parametreler)
             {
-                Parameter? p = Araclar.ParametreBul(e, ad, false);
+                Parameter? p = ParametreBul(e, ad, false);
                 // A parameter not found on the instance is looked up on its type. If it is found
                 // on neither, the value is recorded as null.
                 if (p == null)
                 {
                     Element? t = doc.GetElement(e.GetTypeId());
-                    p = t != null ? Araclar.ParametreBul(t, ad, false) : null;
+                    p = t != null ? ParametreBul(t, ad, false) : null;
                 }
-                o[ad] = Araclar.ParametreDegeri(doc, p);
+                o[ad] = ParametreDegeri(doc, p);
             }
             return o;
         }

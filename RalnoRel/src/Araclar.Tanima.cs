@@ -125,7 +125,7 @@ public static partial class Araclar
                 if (b.Doc != null) { sonuc["proje"] = b.Doc.Title; sonuc["birim"] = b.Birim; sonuc["aile_dosyasi"] = b.Doc.IsFamilyDocument; }
                 else sonuc["proje"] = null;
                 return sonuc;
-            }, true, false, true);
+            }, saltOkunur: true, belgeGerekmez: true);
 
         Kaydet("proje_bilgisi", "Proje bilgisi", "Açık Revit projesinin özeti: birimler, seviyeler (kotlarıyla), aktif görünüş, kategori bazında eleman sayıları, proje bilgileri ve uyarı sayısı. İşe bununla başla.",
             null, null,
@@ -142,8 +142,8 @@ public static partial class Araclar
                 // category may not be a model category. Views are excluded. Only the 30 largest
                 // category groups are kept.
                 var kategoriGruplari = new FilteredElementCollector(doc).WhereElementIsNotElementType()
-                    .Where(e => e.Category != null && (e.Category.CategoryType == CategoryType.Model || e is Autodesk.Revit.DB.SpatialElement))
-                    .Where(e => e is not Autodesk.Revit.DB.View)
+                    .Where(e => e.Category != null && (e.Category.CategoryType == CategoryType.Model || e is SpatialElement))
+                    .Where(e => e is not View)
                     .GroupBy(e => e.Category.Name)
                     .OrderByDescending(g => g.Count()).Take(30);
                 var sayilar = new JNesne();
@@ -280,7 +280,7 @@ public static partial class Araclar
                     // An element matches when its own level is the requested one, or when it is a
                     // family instance hosted directly on that level. The `is var` pattern always
                     // succeeds, and a null host id simply fails the comparison.
-                    eleman = eleman.Where(e => e.LevelId == lv.Id || (e as Autodesk.Revit.DB.FamilyInstance)?.Host?.Id is var h && h == lv.Id);
+                    eleman = eleman.Where(e => e.LevelId == lv.Id || (e as FamilyInstance)?.Host?.Id is var h && h == lv.Id);
                 }
                 if (b.Var("tip"))
                 {

@@ -450,8 +450,7 @@ public class Baglam
         {
             foreach (string dosya in dosyalar)
             {
-                Family aile;
-                if (!Doc.LoadFamily(dosya, out aile))
+                if (!Doc.LoadFamily(dosya, out Family aile))
                 {
                     yuklenenler.Add(new JNesne { ["dosya"] = dosya, ["durum"] = "zaten yüklü veya uygun değil" });
                     continue;
@@ -460,7 +459,7 @@ public class Baglam
                 {
                     ["dosya"] = dosya,
                     ["aile"] = aile.Name,
-                    ["tipler"] = aile.GetFamilySymbolIds().Select(id => (Autodesk.Revit.DB.ElementType)Doc.GetElement(id))
+                    ["tipler"] = aile.GetFamilySymbolIds().Select(id => (ElementType)Doc.GetElement(id))
                         .Where(t => t != null).Select(t => Araclar.TipOzeti(this, t)).ToList()
                 });
             }
@@ -553,17 +552,16 @@ public class Baglam
         foreach (object o in Liste("gorunusler"))
         {
             Element e;
-            long kimlik;
-            if (long.TryParse(Convert.ToString(o, CultureInfo.InvariantCulture), out kimlik))
+            if (long.TryParse(Convert.ToString(o, CultureInfo.InvariantCulture), out long kimlik))
             {
                 e = Doc.GetElement(Kimlik.Yap(kimlik));
             }
             else
             {
                 string gorunusAdi = Convert.ToString(o, CultureInfo.InvariantCulture);
-                e = new FilteredElementCollector(Doc).OfClass(typeof(View)).Cast<Element>()
-                    .FirstOrDefault(v => string.Equals(((View)v).IsTemplate ? "" : ((View)v).Name, gorunusAdi, StringComparison.OrdinalIgnoreCase) ||
-                                         !((View)v).IsTemplate && v.Name.Equals(gorunusAdi, StringComparison.OrdinalIgnoreCase));
+                e = new FilteredElementCollector(Doc).OfClass(typeof(View)).Cast<View>()
+                    .FirstOrDefault(v => string.Equals(v.IsTemplate ? "" : v.Name, gorunusAdi, StringComparison.OrdinalIgnoreCase) ||
+                                         !v.IsTemplate && v.Name.Equals(gorunusAdi, StringComparison.OrdinalIgnoreCase));
             }
             if (e != null)
             {
@@ -621,7 +619,7 @@ public class Baglam
                 foreach (ElementId id in ids)
                 {
                     Element e = Doc.GetElement(id);
-                    secenek.FileName = ad + "_" + ((e is ViewSheet) ? ((ViewSheet)e).SheetNumber + "_" + e.Name : e.Name);
+                    secenek.FileName = ad + "_" + (e is ViewSheet pafta ? pafta.SheetNumber + "_" + e.Name : e.Name);
                     Doc.Export(klasor, new List<ElementId> { id }, secenek);
                     dosyalar.Add(Path.Combine(klasor, secenek.FileName + ".pdf"));
                 }

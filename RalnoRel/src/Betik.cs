@@ -81,7 +81,7 @@ public static class AstraBetik
         /// <summary>Dönen nesneyi JSON'a çevir: Element → özet, liste → dizi.</summary>
         private static object Bicimle(Baglam b, object o, int derinlik)
         {
-            if (o == null || derinlik > 4) return o == null ? (object)null : o.ToString();
+            if (o == null || derinlik > 4) return o?.ToString();
             switch (o)
             {
                 case string _:
@@ -97,7 +97,7 @@ public static class AstraBetik
                 case ElementId i:
                     return Kimlik.Deger(i);
                 case XYZ p:
-                    return b.Doc == null ? (object)new List<object> { p.X, p.Y, p.Z } : b.P(p);
+                    return b.Doc == null ? new List<object> { p.X, p.Y, p.Z } : b.P(p);
                 case System.Collections.IDictionary d:
                     var n = new JNesne();
                     foreach (System.Collections.DictionaryEntry e in d)

@@ -84,8 +84,7 @@ namespace RalnoRel
                 "tool_timeout_sec = 600",
             });
 
-            string kalan, cikan;
-            TomlAyir(metin, baslik, out kalan, out cikan);
+            TomlAyir(metin, baslik, out string kalan, out string cikan);
             if (cikan == blok) return "kayitli";
             kalan = kalan.TrimEnd();
             GuvenliYaz(yol, (kalan.Length == 0 ? "" : kalan + "\n\n") + blok + "\n");
@@ -135,15 +134,11 @@ namespace RalnoRel
             if (kok.TryGetValue("mcpServers", out sunucular) && (sunucuHaritasi = sunucular as JNesne) != null) { }
             else { sunucuHaritasi = new JNesne(); kok["mcpServers"] = sunucuHaritasi; }
 
-            object mevcut;
-            if (sunucuHaritasi.TryGetValue(Anahtar, out mevcut) && mevcut is JNesne)
+            if (sunucuHaritasi.TryGetValue(Anahtar, out object mevcut) && mevcut is JNesne m)
             {
-                var m = (JNesne)mevcut;
-                object cmd, args;
-                if (m.TryGetValue("command", out cmd) && (cmd as string) == Komut && m.TryGetValue("args", out args))
+                if (m.TryGetValue("command", out object cmd) && (cmd as string) == Komut && m.TryGetValue("args", out object args))
                 {
-                    var ldiz = args as List<object>;
-                    if (ldiz != null && ldiz.Select(x => x as string).SequenceEqual(Argumanlar))
+                    if (args is List<object> ldiz && ldiz.Select(x => x as string).SequenceEqual(Argumanlar))
                         return "kayitli";
                 }
             }

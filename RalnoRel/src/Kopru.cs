@@ -107,8 +107,7 @@ namespace RalnoRel
                 istemciler.Clear();
             }
             // Bekleyen tüm isteklere anlamlı bir hata dön.
-            Is bekleyen;
-            while (kuyruk.TryDequeue(out bekleyen))
+            while (kuyruk.TryDequeue(out Is bekleyen))
             {
                 bekleyen.Sonuc = Araclar.HataSonucu("Köprü durduruldu.");
                 bekleyen.Bitti.Set();
@@ -179,8 +178,7 @@ namespace RalnoRel
                     ["error"] = new JNesne { ["code"] = -32700, ["message"] = "Geçersiz JSON" }
                 }, false);
             }
-            object idObj;
-            if (istek == null || !istek.TryGetValue("id", out idObj) || idObj == null)
+            if (istek == null || !istek.TryGetValue("id", out object idObj) || idObj == null)
                 return null; // Bildirim (cevap gerekmiyor)
 
             string yontem = istek.TryGetValue("method", out var yObj) ? yObj as string : null;
@@ -226,8 +224,7 @@ namespace RalnoRel
 
         public void Execute(UIApplication uygulama)
         {
-            Is is_;
-            while (kuyruk.TryDequeue(out is_))
+            while (kuyruk.TryDequeue(out Is is_))
             {
                 if (is_.Iptal) continue;
                 var sayac = Stopwatch.StartNew();
@@ -245,7 +242,7 @@ namespace RalnoRel
                     SonIstek = DateTime.Now;
                     is_.Bitti.Set();
                 }
-                if (is_.Sonuc.TryGetValue("isError", out var h) && h is bool && (bool)h)
+                if (is_.Sonuc.TryGetValue("isError", out var h) && h is true)
                 {
                     string hata = "";
                     var icerik = is_.Sonuc["content"] as List<object>;

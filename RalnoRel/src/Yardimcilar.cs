@@ -38,9 +38,9 @@ public static class Birimler
 /// <summary>Revit öğeleri için kimlik yardımcıları.</summary>
 public static class Kimlik
 {
-    public static long Deger(ElementId id) => (long)id.Value;
+    public static long Deger(ElementId id) => id.Value;
     public static ElementId Yap(long deger) => new ElementId(deger);
 
     /// <summary>Kategorinin yerleşik kategori değeri; kategori yoksa null.</summary>
-    public static BuiltInCategory? Kategori(Category c) => c == null ? (BuiltInCategory?)null : c.BuiltInCategory;
+    public static BuiltInCategory? Kategori(Category c) => c == null ? null : c.BuiltInCategory;
 }
