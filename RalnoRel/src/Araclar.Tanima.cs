@@ -118,7 +118,7 @@ public static partial class Araclar
                 var sonuc = new JNesne
                 {
                     ["durum"] = "bağlı",
-                    ["eklenti"] = "Bridedex Astra MCP 1.0.0",
+                    ["eklenti"] = Sabitler.Ad + " " + Sabitler.Surum,
                     ["revit"] = uyg.VersionName + " (" + uyg.VersionBuild + ")",
                     ["dil"] = uyg.Language.ToString(),
                 };

@@ -127,7 +127,7 @@ namespace RalnoRel
             {
                 ["calisiyor"] = calisiyor,
                 ["port"] = port,
-                ["surum"] = "1.0.0",
+                ["surum"] = Sabitler.Surum,
                 ["revit"] = revitSurumu,
                 ["pid"] = System.Diagnostics.Process.GetCurrentProcess().Id
             };

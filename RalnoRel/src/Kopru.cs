@@ -68,7 +68,7 @@ namespace RalnoRel
         {
             if (Calisiyor) return true;
             // Önce 47900, olmazsa 47901-47919.
-            for (int port = 47900; port < 47920; port++)
+            for (int port = Sabitler.IlkPort; port < Sabitler.IlkPort + Sabitler.PortSayisi; port++)
             {
                 try
                 {

@@ -97,7 +97,7 @@ namespace RalnoRel
             }
             pencere = new Window
             {
-                Title = "Bridedex Astra MCP 1.0.0",
+                Title = Sabitler.Ad + " " + Sabitler.Surum,
                 Content = new Panel(),
                 Width = 440, Height = 720,
                 MinWidth = 340, MinHeight = 480,
@@ -183,7 +183,7 @@ namespace RalnoRel
             });
             surumT = new TextBlock
             {
-                Text = "ASTRA MCP · AI ↔ Revit · v1.0.0",
+                Text = "ASTRA MCP · AI ↔ Revit · v" + Sabitler.Surum,
                 FontSize = 10.5, FontWeight = FontWeights.SemiBold,
                 Foreground = new SolidColorBrush(Color.FromArgb(225, 255, 255, 255)),
                 TextTrimming = TextTrimming.CharacterEllipsis,

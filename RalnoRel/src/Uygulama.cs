@@ -31,11 +31,11 @@ namespace RalnoRel
         {
             // Read first because both the startup log and the bridge creation use it.
             RevitSurumu = a.ControlledApplication.VersionNumber;
-            Gunluk.Yaz("sistem", "Bridedex Astra MCP " + Sabitler.Surum + " hizmetleri başlatılıyor (Revit " + RevitSurumu + ")");
+            Gunluk.Yaz("sistem", Sabitler.Ad + " " + Sabitler.Surum + " hizmetleri başlatılıyor (Revit " + RevitSurumu + ")");
 
             try
             {
-                Kurulum.DosyalariHazirla(Json.Yaz(Araclar.Tanimlar(), false), Json.Yaz("Bridedex Astra MCP, açık Revit projesini doğrudan kontrol eder.\n- Uzunluklar projenin KENDİ uzunluk biriminde verilir ve döner (Proje Birimleri; metrik şablonda genelde mm). Birimi `proje_bilgisi` veya `baglanti_testi` söyler; tüm yanıtlarda `birim` alanı vardır. Açılar derecedir.\n- İşe `proje_bilgisi` ile başla: seviyeler, aktif görünüş ve birimler oradadır. Tipleri `tip_listesi` ile, görünüşleri `gorunus_listesi` ile öğren; uydurma tip adı kullanma.\n- Z ekseni yukarıdır. Konumlar [x, y] veya [x, y, z]; z verilmezse seviyenin kotu esas alınır.\n- Elemanlara sayısal `id` ile başvurulur. `idler` boş bırakılırsa Revit'teki mevcut seçim kullanılır.\n- Tipler \"Aile: Tip\" (ör. \"Basic Wall: Generic - 200mm\"), yalnızca tip adı veya id ile verilebilir.\n- Kapı/pencere için önce duvar oluştur, sonra `kapi_pencere_ekle` ile duvara yerleştir. Odalar kapalı duvarlar içinde `oda_olustur` ile oluşur.\n- Hazır araç yetmezse `csharp_calistir` kullan (Revit API, C#). Revit içeride feet kullanır; kodda `ic(...)`/`dis(...)` yardımcılarıyla proje birimine çevir.\n- Değişikliği görmek için `gorunum_goruntusu` al. Hatalı işlemi `geri_al` ile geri al. Her araç tek bir Undo adımıdır.\n- Kullanıcıyla Türkçe konuş.", false));
+                Kurulum.DosyalariHazirla(Json.Yaz(Araclar.Tanimlar(), false), Json.Yaz(Araclar.Talimatlar, false));
             }
             catch (Exception ex) { Gunluk.Yaz("hata", "Dosyalar hazırlanamadı: " + ex.Message); }
 
@@ -99,7 +99,7 @@ namespace RalnoRel
             };
             panel.AddItem(dugme);
 
-            a.RegisterDockablePane(PanelId, "Bridedex Astra MCP", new Panel());
+            a.RegisterDockablePane(PanelId, Sabitler.Ad, new Panel());
         }
 
         public static BitmapImage Gorsel(string ad)
@@ -242,7 +242,7 @@ namespace RalnoRel
         public const string Surum = "1.0.0";
         public const string WebSitesi = "https://vendor.example";
         /// <summary>
-        /// Presumably the first of PortSayisi consecutive ports, 47900 through 47919.
+        /// The first of PortSayisi consecutive ports, 47900 through 47919.
         /// </summary>
         public const int IlkPort = 47900;
         public const int PortSayisi = 20;
