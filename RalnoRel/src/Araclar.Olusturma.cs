@@ -163,7 +163,7 @@ namespace RalnoRel
         //  WALL-HOSTED ELEMENTS (doors, windows)
         // ------------------------------------------------------------------- //
 
-        static FamilyInstance OlusturKapakli(Baglam b, BuiltInCategory kat, XYZ p, Wall duvar, Level seviye)
+        static FamilyInstance OlusturKapiPencere(Baglam b, BuiltInCategory kat, XYZ p, Wall duvar, Level seviye)
         {
             FamilySymbol tip = b.AileTipi(b.Metin("tip"), kat);
             FamilyInstance fi = b.Doc.Create.NewFamilyInstance(p, tip, duvar, seviye, StructuralType.NonStructural);

@@ -15,7 +15,7 @@ public class Baglam
     public readonly UIApplication Uyg;
     public readonly UIDocument UiDoc;
     public readonly Document Doc;
-    public readonly JNesne A;
+    public readonly JNesne Argumanlar;
     /// <summary>
     /// Warnings deleted by the failure preprocessor during any transaction run by Islem are
     /// collected here, so callers can report them after a successful commit.
@@ -24,7 +24,7 @@ public class Baglam
 
     /// <summary>
     /// A null argument object becomes an empty JNesne, so every reader below sees a missing key
-    /// rather than failing on A.
+    /// rather than failing on Argumanlar.
     /// </summary>
     public Baglam(UIApplication uyg, JNesne argumanlar)
     {
@@ -32,18 +32,18 @@ public class Baglam
         UiDoc = uyg.ActiveUIDocument;
         // Doc is null when no document is active; members that touch Doc assume one is open.
         Doc = UiDoc?.Document;
-        A = argumanlar ?? new JNesne();
+        Argumanlar = argumanlar ?? new JNesne();
     }
 
     // ---------------- argüman okuma ----------------
 
-    public bool Var(string ad) => A.TryGetValue(ad, out var v) && v != null && !(v is string s && s.Length == 0);
+    public bool Var(string ad) => Argumanlar.TryGetValue(ad, out var v) && v != null && !(v is string s && s.Length == 0);
 
     /// <summary>
     /// Returns null both for a missing key and for a key stored as null; callers cannot tell these
     /// apart.
     /// </summary>
-    public object Al(string ad) => A.TryGetValue(ad, out var v) ? v : null;
+    public object Al(string ad) => Argumanlar.TryGetValue(ad, out var v) ? v : null;
 
     /// <summary>Metin (gerekliyse varsayılanla).</summary>
     public string Metin(string ad, string varsayilan = null)
