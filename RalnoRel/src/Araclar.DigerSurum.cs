@@ -364,8 +364,7 @@ namespace RalnoRel
                         {
                             string al = Convert.ToString(o, CultureInfo.InvariantCulture);
                             e = new FilteredElementCollector(b.Doc).OfClass(typeof(View)).Cast<Element>()
-                                .FirstOrDefault(v => string.Equals(((View)v).IsTemplate ? "" : ((View)v).Name, al, StringComparison.OrdinalIgnoreCase) ||
-                                                     !((View)v).IsTemplate && v.Name.Equals(al, StringComparison.OrdinalIgnoreCase));
+                                .FirstOrDefault(v => string.Equals(((View)v).IsTemplate ? "" : ((View)v).Name, al, StringComparison.OrdinalIgnoreCase));
                         }
                         if (e != null)
                         {

@@ -560,8 +560,7 @@ public class Baglam
             {
                 string gorunusAdi = Convert.ToString(o, CultureInfo.InvariantCulture);
                 e = new FilteredElementCollector(Doc).OfClass(typeof(View)).Cast<View>()
-                    .FirstOrDefault(v => string.Equals(v.IsTemplate ? "" : v.Name, gorunusAdi, StringComparison.OrdinalIgnoreCase) ||
-                                         !v.IsTemplate && v.Name.Equals(gorunusAdi, StringComparison.OrdinalIgnoreCase));
+                    .FirstOrDefault(v => string.Equals(v.IsTemplate ? "" : v.Name, gorunusAdi, StringComparison.OrdinalIgnoreCase));
             }
             if (e != null)
             {
